@@ -574,12 +574,12 @@ namespace BELRAVEL.Migration.ViewModel
         private void SaveReport(string info, StringBuilder sb)
         {
             // Hyphens are used because colons cannot appear in file names. The hour is 12-hour
-            // with an AM/PM marker, so two reports within the same second share a name and the
-            // later one overwrites the earlier.
+            // with an AM/PM marker, so two reports within the same second share a name, and the
+            // later one is appended to the earlier.
             var reportFile = Path.Combine(Logger.LogFolder, string.Format("Migration Report {0:yyyy-MM-dd hh-mm-ss-tt}.txt", DateTime.Now));
             try
             {
-                File.WriteAllText(reportFile, sb.ToString());
+                File.AppendAllText(reportFile, sb.ToString());
                 info += "\nAnd Migration report also saved in path: " + reportFile;
             }
             catch (Exception)

@@ -1,4 +1,5 @@
 using BELRAVEL.Migration.Service.Entities;
+using BELRAVEL.Shared.Utilities;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
