@@ -42,6 +42,11 @@ namespace BELRAVEL.Migration.ViewModel
                                                         Resources.SQLDataSourceMsg,
                                                         Resources.SQLDBNameMsg,
                                                         Resources.SQLUserNameMsg};
+        /// <summary>
+        /// The prefix of the version that each version group in the tree was read from. Two
+        /// versions can share a label, so a group's name does not tell them apart.
+        /// </summary>
+        private readonly Dictionary<SelectionItem, string> groupPrefixes = new Dictionary<SelectionItem, string>();
 
         #endregion
 
@@ -137,6 +142,8 @@ namespace BELRAVEL.Migration.ViewModel
 
                             workspace.AddChild(workspacePV);
                             workspaceLibrary.AddChild(workspaceLibraryPV);
+                            groupPrefixes.Add(workspacePV, prefixVersion);
+                            groupPrefixes.Add(workspaceLibraryPV, prefixVersion);
                         }
                         catch (IndexOutOfRangeException ex)
                         {
@@ -375,7 +382,7 @@ namespace BELRAVEL.Migration.ViewModel
         }
 
         /// <summary>
-        /// Groups selected entities by version label, keyed the same way that Process looks them
+        /// Groups selected entities by version prefix, keyed the same way that Process looks them
         /// up.
         /// </summary>
         private void GetSelectedItem(Dictionary<string, List<MigrationEntity>> entitiesMap, IEnumerable<SelectionItem> items)
@@ -400,21 +407,15 @@ namespace BELRAVEL.Migration.ViewModel
                             var service = MigrationService.GetInstance(prefixVersion);
                             if (!string.IsNullOrEmpty(service.WorkspacesFolder) || !string.IsNullOrEmpty(service.LibrariesFolder))
                             {
-                                string productVersion = BELRAVELEnvironment.GetABEATProductVersion(prefixVersion);
-                                if (productVersion == string.Empty)
+                                // Matches the entity to the version whose group holds it, so each
+                                // entity is migrated once, by its own version's service.
+                                if (groupPrefixes[item.Parent] == prefixVersion)
                                 {
-                                    productVersion = string.Format("V{0}", (atProductNumber - 91) / 10);
-                                }
-                                // Matches the entity to a version by the suffix of its parent's
-                                // name, such as "Workspace V12". The parent's name is built with
-                                // the same label rule used in the constructor.
-                                if (item.Parent.ItemName.EndsWith(productVersion))
-                                {
-                                    if (!entitiesMap.Keys.Contains(productVersion))
+                                    if (!entitiesMap.Keys.Contains(prefixVersion))
                                     {
-                                        entitiesMap.Add(productVersion, new List<MigrationEntity>());
+                                        entitiesMap.Add(prefixVersion, new List<MigrationEntity>());
                                     }
-                                    entitiesMap[productVersion].Add(entity);
+                                    entitiesMap[prefixVersion].Add(entity);
                                 }      
                             }
                             atProductNumber--;
@@ -482,12 +483,7 @@ namespace BELRAVEL.Migration.ViewModel
                 while (atProductNumber >= 171)
                 {
                     string prefixVersion = CurrentATProductPrefix.Substring(0, 2) + atProductNumber;
-                    string version = BELRAVELEnvironment.GetABEATProductVersion(prefixVersion);
-                    if (version == string.Empty)
-                    {
-                        version = string.Format("V{0}", (atProductNumber - 91) / 10);
-                    }
-                    if (entitiesMap.Keys.Contains(version) && entitiesMap[version].Count != 0)
+                    if (entitiesMap.Keys.Contains(prefixVersion) && entitiesMap[prefixVersion].Count != 0)
                     {
                         MigrationService service = MigrationService.GetInstance(prefixVersion);
                         // Versions with neither folder are skipped without a report.
@@ -506,7 +502,7 @@ namespace BELRAVEL.Migration.ViewModel
                             sb.AppendLine("Time\tCategory\tStatus\tAction");                      
                             try
                             {
-                                service.Migrate(entitiesMap[version], (o) =>
+                                service.Migrate(entitiesMap[prefixVersion], (o) =>
                                 {
                                     UpdateInfo(sb, o, null);
                                 });
