@@ -392,35 +392,14 @@ namespace BELRAVEL.Migration.ViewModel
                 var entity = item.GetEntity();
                 if (item.Selected && entity != null)
                 {
-                    string CurrentATProductPrefix = BELRAVELEnvironment.CurrentATProductPreFix;
-                    int atProductNumber;
-                    if (int.TryParse(CurrentATProductPrefix.Substring(2, CurrentATProductPrefix.Length - 2),
-                                                        out atProductNumber) == false)
+                    // Files the entity under the version whose group holds it, so each entity is
+                    // migrated once, by its own version's service.
+                    string prefixVersion = groupPrefixes[item.Parent];
+                    if (!entitiesMap.Keys.Contains(prefixVersion))
                     {
-                        throw new Exception("Invalid curren AT product prefix number.");
+                        entitiesMap.Add(prefixVersion, new List<MigrationEntity>());
                     }
-                    else
-                    {
-                        while(atProductNumber >= 171)
-                        {
-                            string prefixVersion = CurrentATProductPrefix.Substring(0, 2) + atProductNumber;
-                            var service = MigrationService.GetInstance(prefixVersion);
-                            if (!string.IsNullOrEmpty(service.WorkspacesFolder) || !string.IsNullOrEmpty(service.LibrariesFolder))
-                            {
-                                // Matches the entity to the version whose group holds it, so each
-                                // entity is migrated once, by its own version's service.
-                                if (groupPrefixes[item.Parent] == prefixVersion)
-                                {
-                                    if (!entitiesMap.Keys.Contains(prefixVersion))
-                                    {
-                                        entitiesMap.Add(prefixVersion, new List<MigrationEntity>());
-                                    }
-                                    entitiesMap[prefixVersion].Add(entity);
-                                }      
-                            }
-                            atProductNumber--;
-                        }
-                    }
+                    entitiesMap[prefixVersion].Add(entity);
                 }
                 if (item.ChildItems.Count > 0)
                 {
