@@ -117,25 +117,25 @@ namespace BELRAVEL.Migration.ViewModel
                             service.GetLibraries().All(l => { workspaceLibraryPV.AddChild(new SelectionItem(l, null)); return true; });
 
                             SelectionItem workspacePV = new SelectionItem("Workspace " + productVersion, null);
-                            service.GetWorkspaces().All(l =>
+                            service.GetWorkspaces().All(previousWorkspace =>
                             {
                                 // Links the workspace to its library item so both belong to the
                                 // same version's tree.
-                                SelectionItem item = workspaceLibraryPV.FindChildItem(l.Libraries);
-                                var temp = new WorkspaceItem(l, item);
+                                SelectionItem libraryItem = workspaceLibraryPV.FindChildItem(previousWorkspace.Libraries);
+                                var workspaceItem = new WorkspaceItem(previousWorkspace, libraryItem);
                                 // Disabled if the name exists in the current version or was
                                 // already taken by a newer older-version entry. Otherwise the name
                                 // is reserved so that older duplicates are disabled.
-                                if (ExistingWorkspaces.Contains(temp.ItemName))
+                                if (ExistingWorkspaces.Contains(workspaceItem.ItemName))
                                 {
-                                    temp.IsEnabled = false;
+                                    workspaceItem.IsEnabled = false;
                                 }
                                 else
                                 {
-                                    temp.IsEnabled = true;
-                                    ExistingWorkspaces.Add(temp.ItemName);
+                                    workspaceItem.IsEnabled = true;
+                                    ExistingWorkspaces.Add(workspaceItem.ItemName);
                                 }
-                                workspacePV.AddChild(temp);
+                                workspacePV.AddChild(workspaceItem);
                                 
                                 return true;
                             });
@@ -297,11 +297,11 @@ namespace BELRAVEL.Migration.ViewModel
             
             string flagMsg = Resources.NoItemSelectedMsg;
             string msg = string.Empty;
-            List<MigrationEntity> entiites = new List<MigrationEntity>();
-            GetSelectedItem(entiites, selectionItems);
-            if (entiites.Count > 0)
+            List<MigrationEntity> entities = new List<MigrationEntity>();
+            GetSelectedItem(entities, selectionItems);
+            if (entities.Count > 0)
             {
-                foreach (var entity in entiites)
+                foreach (var entity in entities)
                 {
                     var workspace = entity as Workspace;
                     if (workspace != null)
@@ -421,7 +421,7 @@ namespace BELRAVEL.Migration.ViewModel
 
             foreach(var key in entitiesMap.Keys)
             {
-                List<MigrationEntity> tmpList = new List<MigrationEntity>();
+                List<MigrationEntity> workspaces = new List<MigrationEntity>();
                 List<MigrationEntity> entities = entitiesMap[key];
                 // Moves every entity whose runtime type name is exactly "Workspace" to the end of
                 // its list, keeping their relative order, so libraries are migrated before
@@ -430,12 +430,12 @@ namespace BELRAVEL.Migration.ViewModel
                 {
                     if(entities[i].GetType().Name.Equals("Workspace"))
                     {
-                        tmpList.Add(entities[i]);
+                        workspaces.Add(entities[i]);
                         entities.RemoveAt(i);
                         i--;
                     }
                 }
-                foreach(var item in tmpList)
+                foreach(var item in workspaces)
                 {
                     entities.Add(item);
                 }
@@ -481,9 +481,9 @@ namespace BELRAVEL.Migration.ViewModel
                             sb.AppendLine("Time\tCategory\tStatus\tAction");                      
                             try
                             {
-                                service.Migrate(entitiesMap[prefixVersion], (o) =>
+                                service.Migrate(entitiesMap[prefixVersion], (report) =>
                                 {
-                                    UpdateInfo(sb, o, null);
+                                    UpdateInfo(sb, report, null);
                                 });
                             }
                             catch (Exception ex)
@@ -519,16 +519,16 @@ namespace BELRAVEL.Migration.ViewModel
 
         public static void CallHelp()
         {
-            string strLoc = Assembly.GetExecutingAssembly().Location;
-            string FilePath = Path.GetDirectoryName(strLoc);
+            string assemblyLocation = Assembly.GetExecutingAssembly().Location;
+            string assemblyFolder = Path.GetDirectoryName(assemblyLocation);
             // Swaps every "\bin" in the assembly folder for the help file path, so "...\Tool\bin"
             // becomes "...\Tool\Help\migrationtool.chm". If the folder contains no "\bin", the
             // folder path itself is tested and File.Exists returns false.
-            string inifilepath_tochm = FilePath.Replace(@"\bin", @"\Help\" + "migrationtool.chm");
+            string helpFilePath = assemblyFolder.Replace(@"\bin", @"\Help\" + "migrationtool.chm");
 
-            if (File.Exists(inifilepath_tochm))
+            if (File.Exists(helpFilePath))
             {
-                Help.ShowHelp(null, inifilepath_tochm);
+                Help.ShowHelp(null, helpFilePath);
             }
             else
             {
@@ -564,21 +564,21 @@ namespace BELRAVEL.Migration.ViewModel
             Invoke(() => { Message = info; });
         }
 
-        private void UpdateInfo(StringBuilder sb, ReportEntity o, string msg)
+        private void UpdateInfo(StringBuilder sb, ReportEntity report, string msg)
         {
             // The report line uses the failure text when it is given. The UI always shows the
             // entity's own text.
             if(string.IsNullOrEmpty(msg))
             {
-                msg = o.ToString();
+                msg = report.ToString();
             }
             sb.AppendLine(msg);
             Invoke(() =>
             {
-                Message = o.ToString();
-                Summary.Add(o);
+                Message = report.ToString();
+                Summary.Add(report);
                 // Keeps the newest entry visible in the summary list.
-                Main.SummaryList.ScrollIntoView(o);
+                Main.SummaryList.ScrollIntoView(report);
             });
         }
 
