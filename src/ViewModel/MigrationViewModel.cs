@@ -65,16 +65,15 @@ namespace BELRAVEL.Migration.ViewModel
                 // Group items carry no entity, so selecting them only adds their children.
                 SelectionItem workspace = new SelectionItem("Workspaces", null);
                 SelectionItem workspaceLibrary = new SelectionItem("Workspace Libraries", null);
-                var ExistingWorkspaces = new System.Collections.Generic.List<string>();
+                var ExistingWorkspaces = new List<string>();
 
                 string CurrentATProductPrefix = BELRAVELEnvironment.CurrentATProductPreFix;
                 var curService = MigrationService.GetInstance(CurrentATProductPrefix);
 
                 // Names already present in the current version seed the duplicate check.
-                var wslist = new System.Collections.Generic.List<Workspace>(curService.GetWorkspaces());
-                foreach (var wi in wslist)
+                foreach (var currentWorkspace in curService.GetWorkspaces())
                 {
-                    ExistingWorkspaces.Add(wi.Name); 
+                    ExistingWorkspaces.Add(currentWorkspace.Name); 
                 }
 
                 //Retrieve pre-version workspace
@@ -295,7 +294,6 @@ namespace BELRAVEL.Migration.ViewModel
                 return false;
             }
             
-            string flagMsg = Resources.NoItemSelectedMsg;
             string msg = string.Empty;
             List<MigrationEntity> entities = new List<MigrationEntity>();
             GetSelectedItem(entities, selectionItems);
@@ -357,7 +355,7 @@ namespace BELRAVEL.Migration.ViewModel
                 }
                 return true;
             }
-            Message = flagMsg;
+            Message = Resources.NoItemSelectedMsg;
             return false;
         }
 
@@ -492,8 +490,7 @@ namespace BELRAVEL.Migration.ViewModel
                                 // later versions are still migrated.
                                 success = false;
                                 info = "Failed! " + ex.Message;
-                                ReportEntity re = new ReportEntity() { Result = ex.ToString() };
-                                UpdateInfo(sb, re, info);
+                                UpdateInfo(sb, new ReportEntity() { Result = ex.ToString() }, info);
                             }
                             finally
                             {
