@@ -223,7 +223,7 @@ namespace BELRAVEL.Migration.ViewModel
 
         #endregion
 
-        #region Command First.
+        #region Command handlers and status properties
 
         /// <summary>
         /// The method is used to Quit Migration Application
@@ -277,7 +277,7 @@ namespace BELRAVEL.Migration.ViewModel
 
         #endregion
 
-        #region Command Second.
+        #region Migration
 
         #region Validate before migrate.
 
